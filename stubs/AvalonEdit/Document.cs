@@ -10,13 +10,15 @@ namespace ICSharpCode.AvalonEdit.Document
     {
         private static readonly char[] LineBreaks = { '\r', '\n' };
         private readonly TextEditor _TextEditor;
+        private string _Text;   // テキストが変わるまで使い回す
 
         internal TextDocument(TextEditor textEditor)
         {
             _TextEditor = textEditor;
+            textEditor.TextChanged += (sender, e) => _Text = null;
         }
 
-        public string Text => _TextEditor.Text;
+        public string Text => _Text ??= _TextEditor.Text;
 
         public int TextLength => Text.Length;
 

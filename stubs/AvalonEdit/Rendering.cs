@@ -54,27 +54,27 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         public bool VisualLinesValid => Editor.IsArrangeValid;
 
-        // 画面に見えている文書の行
-        public IEnumerable<VisualLine> VisualLines
+        // 直近に求めた、画面に見えている文書の行
+        public IReadOnlyList<VisualLine> VisualLines { get; private set; } = new List<VisualLine>();
+
+        public void EnsureVisualLines()
         {
-            get
+            int firstRow = Editor.GetFirstVisibleLineIndex();
+            int lastRow = Editor.GetLastVisibleLineIndex();
+            if (firstRow < 0 || lastRow < firstRow)
             {
-                int firstRow = Editor.GetFirstVisibleLineIndex();
-                int lastRow = Editor.GetLastVisibleLineIndex();
-                if (firstRow < 0 || lastRow < firstRow)
-                    return Enumerable.Empty<VisualLine>();
-
-                int first = Editor.GetCharacterIndexFromLineIndex(firstRow);
-                int last = Editor.GetCharacterIndexFromLineIndex(lastRow) + Editor.GetLineLength(lastRow);
-                return Document.Lines()
-                    .SkipWhile(line => line.EndOffset < first)
-                    .TakeWhile(line => line.Offset <= last)
-                    .Select(line => new VisualLine(this, line))
-                    .ToList();
+                VisualLines = new List<VisualLine>();
+                return;
             }
-        }
 
-        public void EnsureVisualLines() => Editor.UpdateLayout();
+            int first = Editor.GetCharacterIndexFromLineIndex(firstRow);
+            int last = Editor.GetCharacterIndexFromLineIndex(lastRow) + Editor.GetLineLength(lastRow);
+            VisualLines = Document.Lines()
+                .SkipWhile(line => line.EndOffset < first)
+                .TakeWhile(line => line.Offset <= last)
+                .Select(line => new VisualLine(this, line))
+                .ToList();
+        }
 
         // 見えていない行なら null
         public VisualLine GetVisualLine(int documentLineNumber) =>
@@ -86,6 +86,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         protected override void OnRender(DrawingContext drawingContext)
         {
+            EnsureVisualLines();
             foreach (IBackgroundRenderer renderer in BackgroundRenderers)
                 renderer.Draw(this, drawingContext);
         }
