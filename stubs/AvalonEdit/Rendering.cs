@@ -54,11 +54,14 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         public bool VisualLinesValid => Editor.IsArrangeValid;
 
-        // 直近に求めた、画面に見えている文書の行
-        public IReadOnlyList<VisualLine> VisualLines { get; private set; } = new List<VisualLine>();
+        // 画面に見えている文書の行（描画ごとに一度求める）
+        public IReadOnlyList<VisualLine> VisualLines { get; private set; }
 
         public void EnsureVisualLines()
         {
+            if (VisualLines != null)
+                return;
+
             int firstRow = Editor.GetFirstVisibleLineIndex();
             int lastRow = Editor.GetLastVisibleLineIndex();
             if (firstRow < 0 || lastRow < firstRow)
@@ -86,6 +89,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         protected override void OnRender(DrawingContext drawingContext)
         {
+            VisualLines = null;
             EnsureVisualLines();
             foreach (IBackgroundRenderer renderer in BackgroundRenderers)
                 renderer.Draw(this, drawingContext);
