@@ -116,7 +116,7 @@ namespace Cｓテキストエディタ
                     foldingStrategy.UpdateFoldings(foldingManager, _TextEditorControl.Document);
 
                 }
-                else
+                else if (_foldingEnabled)   // インストール済みのときだけアンインストール
                 {
                     // 折りたたみ機能をアンインストール
                     _TextEditorControl.TextChanged -= OnTextChangedForFolding;
@@ -155,6 +155,7 @@ namespace Cｓテキストエディタ
                 else
                 {
                     Console.WriteLine("Charset could not be detected.");
+                    encode = "UTF-8";   // 判定できないときは前のファイルの文字コードを使わず、UTF-8 で開く
                 }
 
                 fs.Close();
