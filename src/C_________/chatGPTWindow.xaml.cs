@@ -201,7 +201,8 @@ namespace Cｓテキストエディタ
                 string logContent = "";
                 try
                 {
-                    logContent = File.ReadAllText(filePath, Encoding.UTF8);
+                    // UTF-8 として不正なバイトがあれば例外にして、Shift_JIS で読み直す
+                    logContent = File.ReadAllText(filePath, new UTF8Encoding(false, true));
                 }
                 catch
                 {
