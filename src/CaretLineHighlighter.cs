@@ -106,6 +106,7 @@ public class CaretLineHighlighter : IBackgroundRenderer
             };
 
             _markers.Add(marker);
+            Redraw(marker);
             return marker;
         }
 
