@@ -41,23 +41,32 @@ namespace Cｓテキストエディタ
 
             try
             {
-                string[] files = Directory.GetFiles(folderPath, extension, SearchOption.AllDirectories);
+                // アクセスできないサブフォルダは飛ばす（隠しファイル・システムファイルも検索する）
+                string[] files = Directory.GetFiles(folderPath, extension,
+                    new EnumerationOptions { RecurseSubdirectories = true, MatchType = MatchType.Win32, AttributesToSkip = 0 });
 
                 foreach (string file in files)
                 {
                     int lineNumber = 1;
-                    foreach (string line in File.ReadLines(file))
+                    try
                     {
-                        if (line.Contains(keyword))
+                        foreach (string line in File.ReadLines(file))
                         {
-                            SearchResults.Add(new SearchResult
+                            if (line.Contains(keyword))
                             {
-                                FileName = file,
-                                LineNumber = lineNumber,
-                                LineText = line
-                            });
+                                SearchResults.Add(new SearchResult
+                                {
+                                    FileName = file,
+                                    LineNumber = lineNumber,
+                                    LineText = line
+                                });
+                            }
+                            lineNumber++;
                         }
-                        lineNumber++;
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        // ロック中・読めないファイルは飛ばして検索を続ける
                     }
                 }
 
