@@ -298,7 +298,7 @@ namespace Cｓテキストエディタ
                 }
                 catch (Exception ex)
                 {
-                    System.Windows.MessageBox.Show("クリップボードへのコピーに失敗しました。:" + ex.Message.ToString());
+                    System.Windows.MessageBox.Show("クリップボードへのコピーに失敗しました。:" + ex.Message);
                 }
             }
 
@@ -330,7 +330,7 @@ namespace Cｓテキストエディタ
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show("行番号の指定に誤りがあるか、最大行を超えています。:" + ex.Message.ToString());
+                System.Windows.MessageBox.Show("行番号の指定に誤りがあるか、最大行を超えています。:" + ex.Message);
             }
         }
 
