@@ -140,7 +140,7 @@ namespace Cｓテキストエディタ
             await SelectFileAndSendToChatGPTAsync(initialPrompt);
         }
 
-        // ✅ DevToolsプロトコルで文字入力（IME不要）
+        // DevToolsプロトコルで文字入力（IME不要）
         private async Task InsertTextWithDevToolsAsync(string prompt)
         {
             if (chatWebView.CoreWebView2 == null)
@@ -227,7 +227,7 @@ namespace Cｓテキストエディタ
         /// <summary>
         /// ChatGPTの会話内容を取得する
         /// </summary>
-        /// <returns>取得したテキスト（改行を保持して returning）</returns>
+        /// <returns>取得したテキスト（改行を保持して返す）</returns>
         private async Task<string> GetChatContentAsync()
         {
             if (chatWebView.CoreWebView2 == null)
